@@ -6,7 +6,6 @@ using Cutils;
 using Cutils.DB;
 
 using HotlineCore.Models;
-using HotlineCore.Models.PhoneChangeStr;
 
 using WSDevKit;
 

@@ -159,17 +159,18 @@ namespace HotlineCore
                 deadline = (DateTime)condition.deadline;
             }
 
-            // This passes on the deadline from the first check, not the variable, so an earlier
-            // snap to 07:00 is what gets checked against the afternoon window.
-            condition = clampWorkingDate(condition.deadline, 13, 0, 16, 30);
+            // Only a deadline past the morning window is checked against the afternoon window.
+            if (!condition.inWorkingTime)
+                condition = clampWorkingDate(condition.deadline, 13, 0, 16, 30);
             if (condition.inWorkingTime)
             {
                 deadline = (DateTime)condition.deadline;
             }
 
-            // Ends by moving to 07:00 on the next day from the last checked value, then past any
+            // A deadline past both windows moves to 07:00 on the next day, then past any
             // non-working days.
-            deadline = (DateTime)getNextMorningStart(condition.deadline);
+            if (!condition.inWorkingTime)
+                deadline = (DateTime)getNextMorningStart(condition.deadline);
 
             while (!HolidayUtils.isWorkingDay(deadline, holidays))
             {

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Web;
 using Cutils;
-using VNPT.DNI.TML.WSDevKit;
 using log4net;
 using TML.Packages.PortalCore.PortalUserManagementLibrary;
 
@@ -131,7 +130,7 @@ namespace FENSATRA.Core
         {
             using(SqlConnection conn=new SqlConnection(connstr)){
                 SqlStore sto = SqlStore.init(conn, "p_doiTenLV")
-                    .addOutput("@kq", SqlDbType.BigInt)
+                    .addOutput("@kq", SqlDbType.Int)
                     .addParam("@id", linhvuc_id)
                     .addParam("@ten", linhvuc_ten.Trim());
                 sto.exec();
