@@ -125,14 +125,14 @@ FROM LinhVuc l WHERE l.su_dung = 1 AND EXISTS (SELECT 1 FROM YeuCau y WHERE y.li
 GO
 CREATE PROCEDURE p_sectionLoadMore @secid INT, @segment INT AS
 SELECT y.yeucau_id, y.yeucau_noidung, y.noidung_c1_xuly, y.tgian_tiepnhan, y.capdo_id, y.donvi_id, y.donvi_c1_id, y.donvi_c2_id, y.donvi_c3_id, y.donvi_c4_id FROM YeuCau y
-WHERE y.linhvuc_id = @secid AND y.trangthai_id >= 99
+WHERE y.linhvuc_id = @secid AND y.trangthai_id >= 99 AND y.tgian_tiepnhan IS NOT NULL
 AND (SELECT COUNT(*) FROM YeuCau y2 WHERE y2.linhvuc_id = @secid AND y2.trangthai_id >= 99
      AND (y2.tgian_tiepnhan > y.tgian_tiepnhan OR (y2.tgian_tiepnhan = y.tgian_tiepnhan AND y2.yeucau_id > y.yeucau_id))) BETWEEN @segment * 10 AND @segment * 10 + 9
 ORDER BY y.tgian_tiepnhan DESC, y.yeucau_id DESC
 GO
 CREATE PROCEDURE p_latestListOfAcceptedRequest AS
 SELECT y.yeucau_id, y.yeucau_noidung, y.trangthai_id, y.tgian_tiepnhan, y.capdo_id AS capdo, y.donvi_id, y.donvi_c1_id, y.donvi_c2_id, y.donvi_c3_id, y.donvi_c4_id FROM YeuCau y
-WHERE (SELECT COUNT(*) FROM YeuCau y2 WHERE y2.tgian_tiepnhan > y.tgian_tiepnhan OR (y2.tgian_tiepnhan = y.tgian_tiepnhan AND y2.yeucau_id > y.yeucau_id)) < 10
+WHERE y.tgian_tiepnhan IS NOT NULL AND (SELECT COUNT(*) FROM YeuCau y2 WHERE y2.tgian_tiepnhan > y.tgian_tiepnhan OR (y2.tgian_tiepnhan = y.tgian_tiepnhan AND y2.yeucau_id > y.yeucau_id)) < 10
 ORDER BY y.tgian_tiepnhan DESC, y.yeucau_id DESC
 GO
 CREATE PROCEDURE p_GetRequestByPhoneAndCode @phone NVARCHAR(20), @code NVARCHAR(50) AS
