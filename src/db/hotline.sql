@@ -110,12 +110,10 @@ SELECT yeucau_id, donvi_id, linhvuc_id, yeucau_noidung, capdo_id, trangthai_id, 
 WHERE capdo_id = 3 AND trangthai_id < 99 AND tgian_c3_xuly_den < GETDATE() ORDER BY tgian_c3_xuly_den
 GO
 CREATE PROCEDURE p_requests_getList_overdue_level_2 AS
-SELECT yeucau_id, donvi_id, linhvuc_id, yeucau_noidung, capdo_id, trangthai_id, tgian_tiepnhan, tgian_c2_xuly_tu, tgian_c2_xuly_den FROM YeuCau
-WHERE capdo_id = 2 AND trangthai_id < 99 AND tgian_c2_xuly_den < GETDATE() ORDER BY tgian_c2_xuly_den
+EXEC p_requests_getList_overdue_capdo_2
 GO
 CREATE PROCEDURE p_requests_getList_overdue_level_3 AS
-SELECT yeucau_id, donvi_id, linhvuc_id, yeucau_noidung, capdo_id, trangthai_id, tgian_tiepnhan, tgian_c3_xuly_den FROM YeuCau
-WHERE capdo_id = 3 AND trangthai_id < 99 AND tgian_c3_xuly_den < GETDATE() ORDER BY tgian_c3_xuly_den
+EXEC p_requests_getList_overdue_capdo_3
 GO
 
 -- J5 public portal: a section is a subject area, its pages hold ten handled requests each

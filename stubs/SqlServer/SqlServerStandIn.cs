@@ -15,6 +15,7 @@
 //   INT IDENTITY(1,1) PRIMARY KEY   -> INTEGER PRIMARY KEY AUTOINCREMENT
 //   CAST(x AS DATE)                 -> substr(x, 1, 10)
 //   SET @x = expr                   -> SELECT expr, kept as the value of @x
+//   EXEC name                       -> the statements of that procedure (one without parameters)
 // Functions added to SQLite: GETDATE(), YEAR(d), MONTH(d), DAY(d).
 // Dates are stored as text "yyyy-MM-dd HH:mm:ss.fff", and DATE parameters as "yyyy-MM-dd".
 using System;
@@ -247,6 +248,12 @@ namespace SqlServerStandIn
                     vars[set.Groups[1].Value] = v is DBNull ? null : v;
                     continue;
                 }
+                Match exec = Regex.Match(stmt, @"^EXEC(?:UTE)?\s+([\w.\[\]]+)$", RegexOptions.IgnoreCase);
+                if (exec.Success)
+                {
+                    Run(Find(exec.Groups[1].Value).Body, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), w, doneToken);
+                    continue;
+                }
                 string verb = Regex.Match(stmt, @"^\(*\s*(\w+)").Groups[1].Value.ToUpperInvariant();
                 if (verb == "SELECT" || verb == "WITH")
                 {
@@ -260,6 +267,14 @@ namespace SqlServerStandIn
                     WriteDone(w, doneToken, curcmd == 0 ? 0x01 : 0x11, curcmd, curcmd == 0 ? 0 : n);
                 }
             }
+        }
+
+        static Procedure Find(string name)
+        {
+            Procedure p;
+            if (!procs.TryGetValue(ProcName(name), out p))
+                throw new SqlError(2812, "Could not find stored procedure '" + name + "'.");
+            return p;
         }
 
         static void Batch(string sql, BinaryWriter w)
@@ -280,9 +295,7 @@ namespace SqlServerStandIn
             }
             else
             {
-                Procedure p;
-                if (!procs.TryGetValue(ProcName(name), out p))
-                    throw new SqlError(2812, "Could not find stored procedure '" + name + "'.");
+                Procedure p = Find(name);
                 foreach (string[] decl in p.Params)
                 {
                     Param a = args.Find(x => string.Equals(x.Name, decl[0], StringComparison.OrdinalIgnoreCase));
