@@ -569,7 +569,7 @@ namespace SqlServerStandIn
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
             }
         }
