@@ -33,7 +33,7 @@ namespace SqlServerStandIn
 {
     class Procedure
     {
-        public List<string[]> Params = new List<string[]>(); // name, type, default
+        public List<string[]> Params = new List<string[]>(); // name, type
         public List<string> Body;
     }
 
@@ -58,22 +58,29 @@ namespace SqlServerStandIn
         public override object Invoke(object[] args) { return Program.DateText(DateTime.Now); }
     }
 
-    [SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class YearFunction : SqliteFunction
+    abstract class DatePartFunction : SqliteFunction
     {
-        public override object Invoke(object[] args) { return args[0] is DBNull ? (object)DBNull.Value : Program.ToDate(args[0]).Year; }
+        protected abstract int Part(DateTime d);
+
+        public override object Invoke(object[] args) { return args[0] is DBNull ? (object)DBNull.Value : Part(Program.ToDate(args[0])); }
+    }
+
+    [SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
+    class YearFunction : DatePartFunction
+    {
+        protected override int Part(DateTime d) { return d.Year; }
     }
 
     [SqliteFunction(Name = "MONTH", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class MonthFunction : SqliteFunction
+    class MonthFunction : DatePartFunction
     {
-        public override object Invoke(object[] args) { return args[0] is DBNull ? (object)DBNull.Value : Program.ToDate(args[0]).Month; }
+        protected override int Part(DateTime d) { return d.Month; }
     }
 
     [SqliteFunction(Name = "DAY", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class DayFunction : SqliteFunction
+    class DayFunction : DatePartFunction
     {
-        public override object Invoke(object[] args) { return args[0] is DBNull ? (object)DBNull.Value : Program.ToDate(args[0]).Day; }
+        protected override int Part(DateTime d) { return d.Day; }
     }
 
     class Program
@@ -121,9 +128,9 @@ namespace SqlServerStandIn
                 Procedure p = new Procedure { Body = SplitStatements(m.Groups[3].Value) };
                 foreach (string decl in SplitTopLevel(m.Groups[2].Value, ','))
                 {
-                    Match d = Regex.Match(decl.Trim(), @"^(@\w+)\s+(\w+(?:\s*\([^)]*\))?)\s*(?:=\s*('[^']*'|\S+))?", RegexOptions.IgnoreCase);
+                    Match d = Regex.Match(decl.Trim(), @"^(@\w+)\s+(\w+)");
                     if (d.Success)
-                        p.Params.Add(new[] { d.Groups[1].Value, d.Groups[2].Value.ToUpperInvariant(), d.Groups[3].Success ? d.Groups[3].Value.Trim('\'') : null });
+                        p.Params.Add(new[] { d.Groups[1].Value, d.Groups[2].Value.ToUpperInvariant() });
                 }
                 procs[ProcName(m.Groups[1].Value)] = p;
             }
@@ -299,8 +306,7 @@ namespace SqlServerStandIn
                 foreach (string[] decl in p.Params)
                 {
                     Param a = args.Find(x => string.Equals(x.Name, decl[0], StringComparison.OrdinalIgnoreCase));
-                    object v = a != null ? a.Value : decl[2] == null || decl[2].ToUpper() == "NULL" ? null : decl[2];
-                    vars[decl[0]] = Convert(v, decl[1]);
+                    vars[decl[0]] = Convert(a != null ? a.Value : null, decl[1]);
                 }
                 body = p.Body;
             }
@@ -473,19 +479,18 @@ namespace SqlServerStandIn
 
         static object ReadValue(BinaryReader r, byte type, int maxLen)
         {
-            if (type == NVARCHAR || type == 0xEF || type == 0xA7 || type == 0xAF)
+            if (type == NVARCHAR)
             {
-                Encoding enc = type == NVARCHAR || type == 0xEF ? Encoding.Unicode : Encoding.UTF8;
                 if (maxLen == 0xFFFF)
                 {
                     if (r.ReadUInt64() == ulong.MaxValue) return null;
                     MemoryStream ms = new MemoryStream();
                     for (int chunk = r.ReadInt32(); chunk > 0; chunk = r.ReadInt32())
                         ms.Write(r.ReadBytes(chunk), 0, chunk);
-                    return enc.GetString(ms.ToArray());
+                    return Encoding.Unicode.GetString(ms.ToArray());
                 }
                 ushort n = r.ReadUInt16();
-                return n == 0xFFFF ? null : enc.GetString(r.ReadBytes(n));
+                return n == 0xFFFF ? null : Encoding.Unicode.GetString(r.ReadBytes(n));
             }
             int len = r.ReadByte();
             if (len == 0) return null;
@@ -494,9 +499,7 @@ namespace SqlServerStandIn
                 case INTN: return len == 1 ? r.ReadByte() : len == 2 ? r.ReadInt16() : len == 4 ? r.ReadInt32() : (object)r.ReadInt64();
                 case BITN: return r.ReadByte() != 0;
                 case FLTN: return len == 4 ? r.ReadSingle() : (object)r.ReadDouble();
-                case DATETIMN:
-                    if (len == 4) return Epoch.AddDays(r.ReadUInt16()).AddMinutes(r.ReadUInt16());
-                    return Epoch.AddDays(r.ReadInt32()).AddMilliseconds(Math.Round(r.ReadUInt32() / 0.3));
+                case DATETIMN: return Epoch.AddDays(r.ReadInt32()).AddMilliseconds(Math.Round(r.ReadUInt32() / 0.3));
             }
             throw new SqlError(8016, "Parameter type 0x" + type.ToString("X2") + " is not supported.");
         }
@@ -510,7 +513,7 @@ namespace SqlServerStandIn
                 p.Name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
                 p.Output = (r.ReadByte() & 0x01) != 0;
                 p.Type = r.ReadByte();
-                if (p.Type == NVARCHAR || p.Type == 0xEF || p.Type == 0xA7 || p.Type == 0xAF)
+                if (p.Type == NVARCHAR)
                 {
                     p.MaxLen = r.ReadUInt16();
                     r.ReadBytes(5);
