@@ -222,6 +222,11 @@ namespace SqlServerStandIn
             return DateTime.Parse(s, CultureInfo.InvariantCulture);
         }
 
+        static bool ToBool(object v)
+        {
+            return v is string ? ((string)v == "1" || ((string)v).ToLower() == "true") : System.Convert.ToBoolean(v);
+        }
+
         // Converts an argument to a procedure parameter's declared type.
         static object Convert(object v, string type)
         {
@@ -233,7 +238,7 @@ namespace SqlServerStandIn
                 return s.Length == 0 ? 0L : System.Convert.ToInt64(decimal.Parse(s, CultureInfo.InvariantCulture));
             }
             if (type == "BIT")
-                return v is string ? ((string)v == "1" || ((string)v).ToLower() == "true") : System.Convert.ToBoolean(v);
+                return ToBool(v);
             if (type.StartsWith("DATE") || type.StartsWith("SMALLDATE"))
                 return type == "DATE" ? (object)ToDate(v).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : ToDate(v);
             if (Regex.IsMatch(type, "^(FLOAT|REAL|DECIMAL|NUMERIC|MONEY)"))
@@ -426,11 +431,11 @@ namespace SqlServerStandIn
             w.Write((byte)len);
             if (type == INTN)
             {
-                long x = v is string ? long.Parse((string)v) : System.Convert.ToInt64(v);
+                long x = System.Convert.ToInt64(v, CultureInfo.InvariantCulture);
                 if (len == 1) w.Write((byte)x); else if (len == 2) w.Write((short)x); else if (len == 4) w.Write((int)x); else w.Write(x);
             }
             else if (type == BITN)
-                w.Write((byte)(v is string ? ((string)v == "1" || ((string)v).ToLower() == "true" ? 1 : 0) : System.Convert.ToBoolean(v) ? 1 : 0));
+                w.Write((byte)(ToBool(v) ? 1 : 0));
             else if (type == FLTN)
             {
                 double x = System.Convert.ToDouble(v, CultureInfo.InvariantCulture);
