@@ -32,6 +32,7 @@ namespace HotlineCore
                 if (!f.Exists)
                 {
                     SimpleLogFile.log("WARNING: GhiAm Folder not SYNC!!!: missing file: " + path);
+                    tmpFilePath = null;
                 }
                 else if (!File.Exists(tmpFilePath))
                 {
@@ -42,7 +43,7 @@ namespace HotlineCore
             }
             catch (Exception exc)
             {
-                SimpleLogFile.log("STACKTRACE: " + exc.StackTrace);
+                SimpleLogFile.log("STACKTRACE: " + exc);
                 SimpleLogFile.flush();
             }
             return null;
@@ -50,8 +51,9 @@ namespace HotlineCore
 
         public static string createRelativeSaveFilePath(HttpServerUtilityBase server)
         {
+            DateTime now = DateTime.Now;
             return String.Format("ghiam/{0:0000}/{1:00}/{2:00}",
-                    DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day).ToLower();
+                    now.Year, now.Month, now.Day).ToLower();
         }
 
         public static byte[] GetBytes(HttpPostedFileBase f)

@@ -17,10 +17,10 @@ namespace HotlineCore
         public const string ENTITY_CUSTOMER = "NguoiDan";
 
         public const int ACTION_LEVEL_UP = 1;
-        public const int ACTION_OPEN = 1;
-        public const int ACTION_CLOSE = 1;
-        public const int ACTION_BACK_TO_1 = 1;
-        public const int ACTION_CHANGE_DEPARTMENT = 1;
+        public const int ACTION_OPEN = 2;
+        public const int ACTION_CLOSE = 3;
+        public const int ACTION_BACK_TO_1 = 4;
+        public const int ACTION_CHANGE_DEPARTMENT = 5;
 
         private HotlineDatabase(string connstr) : base(connstr) { }
 

@@ -28,9 +28,10 @@ namespace HotlineCore
         internal int getInt(int columnIndex, int defaultValue)
         {
             int result = defaultValue;
+            SqlDataReader reader = null;
             try
             {
-                SqlDataReader reader = mCmd.ExecuteReader(CommandBehavior.SingleRow);
+                reader = mCmd.ExecuteReader(CommandBehavior.SingleRow);
                 if (reader.Read())
                 {
                     if (reader[columnIndex].GetType() == System.Type.GetType("System.Boolean"))
@@ -48,10 +49,6 @@ namespace HotlineCore
                     {
                         result = int.Parse(reader[columnIndex].ToString());
                     }
-                    // The reader is closed only on the success path; on the other paths it stays
-                    // open on the connection.
-                    reader.Close();
-
                     return result;
                 }
                 else
@@ -62,6 +59,12 @@ namespace HotlineCore
             catch (System.Exception ex)
             {
                 return defaultValue;
+            }
+            finally
+            {
+                // The reader is closed on every path, so the connection stays usable.
+                if (reader != null)
+                    reader.Close();
             }
         }
 

@@ -46,8 +46,10 @@ namespace HotlineCore.Tests
             PhoneRequest("DT1", "0901", day);
             Db.Request("WEB1", "kenhtn_id", 2, "tgian_tiepnhan", day);
             PhoneRequest("DT-next", "0901", day.AddDays(1));
+            PhoneRequest("DT-late", "0901", day.Date.AddDays(1).AddHours(23.5));
+            PhoneRequest("DT-after", "0901", day.Date.AddDays(2));
             Assert.Equal(new[] { "DT1" }, m.DS1022.getPhoneRequests(day.Date).Select(d => d["yeucau_id"]));
-            Assert.Equal(new[] { "DT1", "DT-next" }, m.DS1022.requests_phonecallBetween("20290514", "20290515", false).Select(d => d["id"]));
+            Assert.Equal(new[] { "DT1", "DT-next", "DT-late" }, m.DS1022.requests_phonecallBetween("20290514", "20290515", false).Select(d => d["id"]));
         }
 
         [Fact]

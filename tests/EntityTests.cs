@@ -113,6 +113,9 @@ namespace HotlineCore.Tests
 
                 Assert.True(hdb.addRequestProcessAction(cn, 7, "OD2", (int)YEU_CAU_LOG_ACTION.UPDATE_DA_XU_LY, 2, "Đã xử lý"));
                 Assert.Equal(1, Db.Int("SELECT COUNT(*) FROM RequestProcessingLog WHERE yeucau_id = 'OD2' AND nguoidung_id = 7 AND action_id = 992 AND capdo_id = 2 AND noidung = N'Đã xử lý'"));
+                foreach (int action in new[] { HotlineDatabase.ACTION_LEVEL_UP, HotlineDatabase.ACTION_OPEN, HotlineDatabase.ACTION_CLOSE, HotlineDatabase.ACTION_BACK_TO_1, HotlineDatabase.ACTION_CHANGE_DEPARTMENT })
+                    Assert.True(hdb.addRequestProcessAction(cn, 7, "OD3", action, 3, ""));
+                Assert.Equal(5, Db.Int("SELECT COUNT(DISTINCT action_id) FROM RequestProcessingLog WHERE yeucau_id = 'OD3'"));
             }
         }
 

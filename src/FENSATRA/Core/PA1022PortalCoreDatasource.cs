@@ -267,9 +267,9 @@ namespace FENSATRA.Core
             // runs.
             DateTime fT = DateTime.ParseExact(fromYYYYMMDD, "yyyyMMdd", CultureInfo.InvariantCulture);
             DateTime tT = DateTime.ParseExact(toYYYYMMDD, "yyyyMMdd", CultureInfo.InvariantCulture);
-            // The end bound becomes 23:00 on the end day, so the range covers the whole of both
-            // days up to that hour; calls after 23:00 on the end day fall outside.
-            tT = tT.AddHours(23);
+            // The end bound becomes the last datetime value (23:59:59.997) of the end day, so the
+            // range covers the whole of both days.
+            tT = tT.AddDays(1).AddMilliseconds(-3);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
                 List<Dictionary<string, object>> l = SQLUtils.table2ListDict(SqlStore.init(conn, "p_get_requests_phonecall_between")
