@@ -18,7 +18,7 @@ CREATE TABLE NumberConfigs (name NVARCHAR(100) PRIMARY KEY, value INT);
 CREATE TABLE NgayNghi (ngay DATE PRIMARY KEY, ghichu NVARCHAR(200));
 GO
 
--- J1 units
+-- Units
 CREATE PROCEDURE p_DonVi_DanhSach AS
 SELECT donvi_id, donvi_ten, diachi, sdt, website, donvi_cha_id, capdo_id, su_dung FROM DonVi ORDER BY donvi_id
 GO
@@ -42,7 +42,7 @@ CREATE PROCEDURE p_DonViGetByID @entid INT AS
 SELECT donvi_id, donvi_ten, diachi, sdt, website, donvi_cha_id, capdo_id, su_dung FROM DonVi WHERE donvi_id = @entid
 GO
 
--- J2 subject areas
+-- Subject areas
 CREATE PROCEDURE p_dsLinhVuc AS
 SELECT linhvuc_id, linhvuc_ten FROM LinhVuc WHERE su_dung = 1 ORDER BY linhvuc_ten
 GO
@@ -71,7 +71,7 @@ CREATE PROCEDURE XoaLV @lvid INT AS
 DELETE FROM LinhVuc WHERE linhvuc_id = @lvid
 GO
 
--- J3 users and their rights
+-- Users and their rights
 CREATE PROCEDURE p_NguoiDung_DanhSach @capdo_id INT, @donvi_id INT, @khoa_acc INT AS
 SELECT id, nguoidung_id, nguoidung_ten, capdo_id, donvi_id, lanhdao, khoa_acc FROM NguoiDung
 WHERE (@capdo_id = -1 OR capdo_id = @capdo_id) AND (@donvi_id = -1 OR donvi_id = @donvi_id) AND (@khoa_acc = -1 OR khoa_acc = @khoa_acc)
@@ -91,7 +91,7 @@ CREATE PROCEDURE getUserAudioPermission @nguoidung_id NVARCHAR(50) AS
 SELECT allow_upload, allow_download, allow_delete FROM AudioPermission WHERE nguoidung_id = @nguoidung_id
 GO
 
--- J4 requests and their processing
+-- Requests and their processing
 CREATE PROCEDURE p_yeucau_set_trangthai @yeucau_id NVARCHAR(50), @trangthai_id INT AS
 UPDATE YeuCau SET trangthai_id = @trangthai_id WHERE yeucau_id = @yeucau_id
 GO
@@ -116,7 +116,7 @@ CREATE PROCEDURE p_requests_getList_overdue_level_3 AS
 EXEC p_requests_getList_overdue_capdo_3
 GO
 
--- J5 public portal: a section is a subject area, its pages hold ten handled requests each
+-- Public portal: a section is a subject area, its pages hold ten handled requests each
 CREATE PROCEDURE p_latestSections AS
 SELECT l.linhvuc_id AS secid, l.linhvuc_ten AS ten, (SELECT COUNT(*) FROM YeuCau y WHERE y.linhvuc_id = l.linhvuc_id AND y.trangthai_id >= 99) AS soluong
 FROM LinhVuc l WHERE l.su_dung = 1 AND EXISTS (SELECT 1 FROM YeuCau y WHERE y.linhvuc_id = l.linhvuc_id AND y.trangthai_id >= 99) ORDER BY l.linhvuc_ten
@@ -138,7 +138,7 @@ SELECT yeucau_id, yeucau_noidung, noidung_c1_xuly, trangthai_id, tgian_tiepnhan,
 WHERE nguoigoi_sdt = @phone AND yeucau_id = @code
 GO
 
--- J6 phone calls and redirected calls
+-- Phone calls and redirected calls
 CREATE PROCEDURE p_dsDangChuyenCuocGoiTheoDonVi @donvi_id INT AS
 SELECT r.id, r.yeucau_id, r.sdt, r.donvi_id, r.c2_lineno, r.c2_deviceid, r.tgian_chuyen, y.yeucau_noidung FROM RedirectCalls r LEFT JOIN YeuCau y ON y.yeucau_id = r.yeucau_id
 WHERE r.donvi_id = @donvi_id AND r.daxuly = 0 ORDER BY r.tgian_chuyen
@@ -165,7 +165,7 @@ CREATE PROCEDURE p_request_count_audio @yeucau_id NVARCHAR(50), @nFiles INT OUTP
 SET @nFiles = (SELECT COUNT(*) FROM GhiAm WHERE yeucau_id = @yeucau_id)
 GO
 
--- J7 call recordings: a recording's id is its cache id, the name of its file on disk
+-- Call recordings: a recording's id is its cache id, the name of its file on disk
 CREATE PROCEDURE p_add_new_recorded_audio_info @save_path NVARCHAR(500), @ten_file NVARCHAR(200), @file_size INT, @record_time DATETIME, @lno NVARCHAR(20), @dno NVARCHAR(50), @sdt NVARCHAR(20) AS
 INSERT INTO GhiAm (save_path, ten_file, file_size, record_time, yyyymmdd, lno, dno, sdt)
 VALUES (@save_path, @ten_file, @file_size, @record_time, YEAR(@record_time) * 10000 + MONTH(@record_time) * 100 + DAY(@record_time), @lno, @dno, @sdt)
@@ -210,12 +210,12 @@ CREATE PROCEDURE p_get_phone_request_audios @ycid NVARCHAR(50) AS
 SELECT id AS cache_id, save_path, ten_file, file_size, record_time, lno, dno, sdt FROM GhiAm WHERE yeucau_id = @ycid ORDER BY record_time
 GO
 
--- J8 reasons
+-- Reasons
 CREATE PROCEDURE p_lydoTheoNhom @nhomid INT AS
 SELECT lydo_id, lydo_ten FROM LyDo WHERE nhom_id = @nhomid ORDER BY lydo_id
 GO
 
--- J9 statistics of the requests received from @dayfrom to @dayto
+-- Statistics of the requests received from @dayfrom to @dayto
 CREATE PROCEDURE p_thongke_solieu_tndn_hinhthuc @dayfrom DATE, @dayto DATE AS
 SELECT hinhthuc_id, COUNT(*) AS soluong FROM YeuCau WHERE CAST(tgian_tiepnhan AS DATE) BETWEEN @dayfrom AND @dayto GROUP BY hinhthuc_id ORDER BY hinhthuc_id
 GO
@@ -242,12 +242,12 @@ FROM YeuCau y JOIN LinhVuc l ON l.linhvuc_id = y.linhvuc_id
 WHERE y.donvi_id = @donvi_id AND CAST(y.tgian_tiepnhan AS DATE) BETWEEN @ngaytu AND @ngayden GROUP BY l.linhvuc_id, l.linhvuc_ten ORDER BY l.linhvuc_ten
 GO
 
--- J10 site information
+-- Site information
 CREATE PROCEDURE p_getSiteInfo @key NVARCHAR(100), @val NVARCHAR(2000) OUTPUT AS
 SET @val = (SELECT giatri FROM ThongTin WHERE ten = @key)
 GO
 
--- J11 days off
+-- Days off
 CREATE PROCEDURE p_listDayOffBetween @fromDay DATE, @toDay DATE AS
 SELECT YEAR(ngay) AS [year], MONTH(ngay) AS [month], DAY(ngay) AS [day] FROM NgayNghi WHERE CAST(ngay AS DATE) BETWEEN @fromDay AND @toDay ORDER BY ngay
 GO
