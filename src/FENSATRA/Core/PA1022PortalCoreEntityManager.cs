@@ -48,7 +48,7 @@ namespace FENSATRA.Core
         {
             try
             {
-                return (List<Dictionary<string, object>>)filter("LinhVuc", "SuDung", 1);
+                return filter("LinhVuc", "SuDung", 1);
             }
             catch (Exception exc)
             {
@@ -72,7 +72,7 @@ namespace FENSATRA.Core
         {
             try
             {
-                return (List<Dictionary<string, object>>)filter("LyDo", "Nhom", 5);
+                return filter("LyDo", "Nhom", PA1022PortalCoreDatasource.LYDO_NHOM_ID_HUY_XU_LY);
             }
             catch (Exception exc)
             {
@@ -96,7 +96,7 @@ namespace FENSATRA.Core
         {
             try
             {
-                return (List<Dictionary<string, object>>)filter("LyDo", "Nhom", 1);
+                return filter("LyDo", "Nhom", PA1022PortalCoreDatasource.LYDO_NHOM_ID_XOA_PHIEU);
             }
             catch (Exception exc)
             {
@@ -133,7 +133,7 @@ namespace FENSATRA.Core
         {
             try
             {
-                return (List<Dictionary<string, object>>)filter("LinhVuc", "TheoDonVi", donvi_id);
+                return filter("LinhVuc", "TheoDonVi", donvi_id);
             }
             catch (Exception exc)
             {
@@ -193,7 +193,7 @@ namespace FENSATRA.Core
     {
         try
         {
-            return (List<Dictionary<string, object>>)filter("DonVi", "SuDungTheoCapDo", 1, capdo_id);
+            return filter("DonVi", "SuDungTheoCapDo", 1, capdo_id);
         }
         catch (Exception exc)
         {
@@ -205,7 +205,7 @@ namespace FENSATRA.Core
     {
         try
         {
-            return (List<Dictionary<string, object>>)filter("DonVi", "TheoCapDo", capdo_id);
+            return filter("DonVi", "TheoCapDo", capdo_id);
         }
         catch (Exception exc)
         {
