@@ -16,12 +16,10 @@ namespace HotlineCore
     public static class WorkDateUtils
     {
         /// <summary>
-        /// Weeks always start on Monday here, whatever the current culture says; the culture value
-        /// read below is never used.
+        /// Weeks always start on Monday here, whatever the current culture says.
         /// </summary>
         static public DateTime GetFirstDayOfWeek(DateTime dayInWeek)
         {
-            var defaultCultureInfo = CultureInfo.CurrentCulture;
             return GetFirstDayOfWeek(dayInWeek, DayOfWeek.Monday);
         }
 
@@ -91,7 +89,7 @@ namespace HotlineCore
         /// </summary>
         public static DateTime LayThoiGianKetThucXuLy(SqlConnection cn, DateTime timeStart)
         {
-            return LayThoiGianKetThucXuLy(cn, timeStart, 8);
+            return LayThoiGianKetThucXuLy(cn, timeStart, WORKING_HOURS_PER_DAY);
         }
 
         /// <summary>
@@ -105,14 +103,14 @@ namespace HotlineCore
             int maxHour,
             int maxMinutes)
         {
-            DateTime morningStartTime = new DateTime(deadline.Year, deadline.Month, deadline.Day, minHour, minMinutes, 0);
-            DateTime endDayTime = new DateTime(deadline.Year, deadline.Month, deadline.Day, maxHour, maxMinutes, 0);
+            DateTime windowStart = new DateTime(deadline.Year, deadline.Month, deadline.Day, minHour, minMinutes, 0);
+            DateTime windowEnd = new DateTime(deadline.Year, deadline.Month, deadline.Day, maxHour, maxMinutes, 0);
 
-            if (deadline < morningStartTime)
+            if (deadline < windowStart)
             {
-                return new { inWorkingTime = true, deadline = morningStartTime };
+                return new { inWorkingTime = true, deadline = windowStart };
             }
-            else if (deadline > endDayTime)
+            else if (deadline > windowEnd)
             {
                 return new { inWorkingTime = false, deadline = deadline };
             }
@@ -140,14 +138,14 @@ namespace HotlineCore
             }
 
             // Times are compared as HHmm integers, e.g. 09:15 becomes 915.
-            int morningStartTime = int.Parse(deadline.ToString("HHmm"));
+            int startTime = int.Parse(deadline.ToString("HHmm"));
 
             deadline = deadline.AddHours(numberOfHours);
-            int endDayTime = int.Parse(deadline.ToString("HHmm"));
+            int endTime = int.Parse(deadline.ToString("HHmm"));
 
             // Crossing the lunch break adds its 90 minutes: start 09:00 plus 8 hours is 17:00,
             // shifted to 18:30.
-            if (morningStartTime < 1130 && endDayTime > 1130)
+            if (startTime < 1130 && endTime > 1130)
             {
                 deadline = deadline.AddMinutes(90);
             }
@@ -156,7 +154,7 @@ namespace HotlineCore
 
             if (condition.inWorkingTime)
             {
-                deadline = (DateTime)condition.deadline;
+                deadline = condition.deadline;
             }
 
             // Only a deadline past the morning window is checked against the afternoon window.
@@ -164,13 +162,13 @@ namespace HotlineCore
                 condition = clampWorkingDate(condition.deadline, 13, 0, 16, 30);
             if (condition.inWorkingTime)
             {
-                deadline = (DateTime)condition.deadline;
+                deadline = condition.deadline;
             }
 
             // A deadline past both windows moves to 07:00 on the next day, then past any
             // non-working days.
             if (!condition.inWorkingTime)
-                deadline = (DateTime)getNextMorningStart(condition.deadline);
+                deadline = getNextMorningStart(condition.deadline);
 
             while (!HolidayUtils.isWorkingDay(deadline, holidays))
             {
