@@ -46,11 +46,10 @@ namespace HotlineCore
         /// </summary>
         static Dictionary<string, object> ThongKeSoLieuTNDN(SqlConnection cn, string type, string dayFrom, string dayTo)
         {
-            var mapName = new Dictionary<string, string>();
             return new Dictionary<string, object>()
             {
                 { "type", type},
-                { "columns" , mapName},
+                { "columns" , new Dictionary<string, string>()},
                 { "table" , SQLStoreRunner.useStore("p_thongke_solieu_tndn_" + type, cn).setParam("@dayfrom", dayFrom).setParam("@dayto", dayTo).selectTable()}
             };
         }

@@ -34,7 +34,7 @@ namespace HotlineCore
                 reader = mCmd.ExecuteReader(CommandBehavior.SingleRow);
                 if (reader.Read())
                 {
-                    if (reader[columnIndex].GetType() == System.Type.GetType("System.Boolean"))
+                    if (reader[columnIndex].GetType() == typeof(bool))
                     {
                         if (reader[columnIndex].ToString().ToLower().Equals("true"))
                         {

@@ -30,14 +30,7 @@ namespace HotlineCore
                 return "err_db";
             }
 
-            try
-            {
-                return "ok";
-            }
-            catch (Exception exc)
-            {
-                return "err_db";
-            }
+            return "ok";
         }
     }
 }

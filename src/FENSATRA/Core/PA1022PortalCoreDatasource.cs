@@ -335,8 +335,7 @@ namespace FENSATRA.Core
                 // On failure the error is logged and an empty list comes back, so the portal page
                 // still renders.
                 try{
-                    List<Dictionary<string, object>> result = SQLUtils.table2ListDict(SqlStore.init(conn, "p_latestSections").getTable());
-                    return result;
+                    return SQLUtils.table2ListDict(SqlStore.init(conn, "p_latestSections").getTable());
                 }catch(Exception ex){
                     log.Error(ex);
                 }
@@ -373,8 +372,7 @@ namespace FENSATRA.Core
                 // Each level has its own procedure; capdo 2 calls
                 // p_requests_getList_overdue_capdo_2, so only levels with a matching procedure
                 // work.
-                List<Dictionary<string, object>> list = SQLUtils.table2ListDict(SqlStore.init(conn, string.Format("p_requests_getList_overdue_capdo_{0}", capdo)).getTable());
-                return list;
+                return SQLUtils.table2ListDict(SqlStore.init(conn, string.Format("p_requests_getList_overdue_capdo_{0}", capdo)).getTable());
             }
         }
 
@@ -765,8 +763,7 @@ namespace FENSATRA.Core
             {
                 // True only when exactly one table has that name. Single quotes are doubled so the
                 // name stays inside the literal.
-                bool ret = SQLUtils.selectInt(conn, 0, "SELECT count(TABLE_NAME) cnt FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = '" + (entityName + "").Replace("'", "''") + "'") == 1;
-                return ret;
+                return SQLUtils.selectInt(conn, 0, "SELECT count(TABLE_NAME) cnt FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = '" + (entityName + "").Replace("'", "''") + "'") == 1;
             }
         }
 
