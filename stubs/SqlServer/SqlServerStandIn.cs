@@ -414,14 +414,6 @@ namespace SqlServerStandIn
             if (type == NVARCHAR)
             {
                 byte[] b = isNull ? null : Encoding.Unicode.GetBytes(v is DateTime ? DateText((DateTime)v) : System.Convert.ToString(v, CultureInfo.InvariantCulture));
-                if (len == 0xFFFF)
-                {
-                    w.Write(isNull ? ulong.MaxValue : (ulong)b.Length);
-                    if (isNull) return;
-                    if (b.Length > 0) { w.Write(b.Length); w.Write(b); }
-                    w.Write(0);
-                    return;
-                }
                 if (!isNull && b.Length > len) Array.Resize(ref b, len);
                 w.Write(isNull ? (ushort)0xFFFF : (ushort)b.Length);
                 if (!isNull) w.Write(b);
